@@ -219,7 +219,7 @@ namespace MelriVanLibrary
                         if (!AddedToExistingFamily)
                         {
                             CFFontFamily copyffam = new CFFontFamily(font.eLogfont);
-                            copyffam.active = ffam.active;
+                            copyffam._active = ffam.active;
                             copyffam.FamilyName = copyffam.FamilyNameGuess; //default the family name to the guessed name
                             newFamilyList.Add(copyffam);
                         }

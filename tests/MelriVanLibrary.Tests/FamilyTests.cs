@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Xunit;
+
+namespace MelriVanLibrary.Tests
+{
+    public class FamilyTests
+    {
+        static object RegistryValue(string name)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts"))
+            {
+                return key.GetValue(name);
+            }
+        }
+
+        static string WindowsFonts(string file)
+        {
+            return Path.Combine(Environment.GetEnvironmentVariable("windir"), "Fonts", file);
+        }
+
+        static CFFontFamily ScanOne(string source, string guess)
+        {
+            TestFonts.ScanCopies(source);
+            return TestFonts.Family(guess);
+        }
+
+        [Fact]
+        public void ActivateAndDeactivate()
+        {
+            CFFontFamily family = ScanOne(TestFonts.Urw + "NimbusRoman-Regular.otf", "nimbus roman");
+            string file = family.fonts.Single(f => f.Filename != "").Filename;
+            Assert.False(family.active);
+
+            family.active = true;
+            Assert.Contains(file, new CFXMLConfig().ReadConfiguration().activefonts);
+            TestFonts.Scan(Path.GetDirectoryName(file));
+            family = TestFonts.Family("nimbus roman");
+            Assert.True(family.active);
+
+            family.active = false;
+            Assert.DoesNotContain(file, new CFXMLConfig().ReadConfiguration().activefonts);
+            TestFonts.Scan(Path.GetDirectoryName(file));
+            Assert.False(TestFonts.Family("nimbus roman").active);
+        }
+
+        [Fact]
+        public void InstallIntoWindows()
+        {
+            CFFontFamily family = ScanOne(TestFonts.Urw + "C059-Roman.otf", "c059");
+            Assert.False(family.installed);
+
+            family.installed = true;
+            Assert.True(File.Exists(WindowsFonts("C059-Roman.otf")));
+            Assert.Equal("C059-Roman.otf", RegistryValue("C059 (TrueType)"));
+            Assert.Equal(CFFontFamily.INSTALLRESULT.ALREADY_INSTALLED, family.InstallFont(true));
+
+            CFFont font = family.fonts.Single(f => f.Filename != "");
+            font.installed = false;
+            font.UpdateInstalled();
+            Assert.True(font.installed);
+            Assert.Equal("C059 (TrueType)", CFFont.Family2RegistryName(font));
+            family.PopulateFontInfo(true, true);
+            Assert.True(family.installed);
+        }
+
+        [Fact]
+        public void UninstallFromWindows()
+        {
+            CFFontFamily family = ScanOne(TestFonts.Urw + "P052-Roman.otf", "p052");
+            Assert.Equal(CFFontFamily.INSTALLRESULT.SUCCESS, family.InstallFont(true));
+
+            family.installed = false;
+            Assert.Null(RegistryValue("P052 (TrueType)"));
+            Assert.False(family.installed);
+            family.PopulateFontInfo(true, true);
+            Assert.False(family.installed);
+            Assert.DoesNotContain(TestFonts.Family("p052").fonts, f => f.installed);
+        }
+
+        [Fact]
+        public void DeleteFontFiles()
+        {
+            CFFontFamily family = ScanOne(TestFonts.Urw + "Z003-MediumItalic.otf", "z003");
+            string file = family.fonts.Single(f => f.Filename != "").Filename;
+            family.active = true;
+            family.InstallFont(true);
+            Assert.NotNull(RegistryValue("Z003 (TrueType)"));
+
+            Assert.Equal(CFFontFamily.INSTALLRESULT.SUCCESS, CFFontFamily.DeleteFont(family));
+            Assert.False(File.Exists(file));
+            Assert.Null(RegistryValue("Z003 (TrueType)"));
+            Assert.DoesNotContain(file, new CFXMLConfig().ReadConfiguration().activefonts);
+            Assert.DoesNotContain(family.fonts, f => f.Filename != "");
+        }
+    }
+}
