@@ -15,14 +15,12 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
-#include <strings.h>
 #include <dirent.h>
 #include <fontconfig/fontconfig.h>
 #include <fontconfig/fcfreetype.h>
 
 #define FR_PRIVATE 0x10
 #define MAX_FONTS 4096
-#define TRUETYPE_FONTTYPE 4
 
 typedef uint16_t WCHAR;
 
@@ -236,14 +234,12 @@ int EnumFontFamiliesExW(void *hdc, const LOGFONTW *lf, FONTENUMPROCW proc, intpt
     int counts[] = { windows_count, session_count, private_count };
     char *seen[MAX_FONTS];
     int seen_count = 0, ret = 1;
-    uint8_t metrics[256] = { 0 };
 
     for (int l = 0; l < 3 && ret; l++)
     {
         for (int i = 0; i < counts[l] && ret; i++)
         {
             FcFontSet *set = query(lists[l][i]);
-            const char *ext = strrchr(lists[l][i], '.');
             for (int j = 0; j < set->nfont && ret; j++)
             {
                 const char *family = family_name(set->fonts[j]);
@@ -258,8 +254,7 @@ int EnumFontFamiliesExW(void *hdc, const LOGFONTW *lf, FONTENUMPROCW proc, intpt
                 elf.elfLogFont.lfWeight = 400;
                 to_wchar(family, elf.elfLogFont.lfFaceName, 32);
                 to_wchar(family, elf.elfFullName, 64);
-                uint32_t type = ext && (strcasecmp(ext, ".ttf") == 0 || strcasecmp(ext, ".otf") == 0) ? TRUETYPE_FONTTYPE : 0;
-                ret = proc(&elf, metrics, type, lParam);
+                ret = proc(&elf, NULL, 0, lParam);
             }
             FcFontSetDestroy(set);
         }
