@@ -98,17 +98,12 @@ static FcFontSet *query(const char *entry)
     return set;
 }
 
-/* the Windows family name of a face: its last English family name (the legacy one, which GDI shows) */
+/* the Windows family name of a face: fontconfig's first family, the name that GDI+ (libgdiplus) reads
+   for the same file, as GDI and GDI+ read one and the same name on Windows */
 static const char *family_name(FcPattern *face)
 {
-    FcChar8 *name, *lang, *chosen = NULL;
-    for (int i = 0; FcPatternGetString(face, FC_FAMILY, i, &name) == FcResultMatch; i++)
-    {
-        if (chosen == NULL || (FcPatternGetString(face, FC_FAMILYLANG, i, &lang) == FcResultMatch &&
-                               strcmp((const char *)lang, "en") == 0))
-            chosen = name;
-    }
-    return (const char *)chosen;
+    FcChar8 *name;
+    return FcPatternGetString(face, FC_FAMILY, 0, &name) == FcResultMatch ? (const char *)name : NULL;
 }
 
 static char *session_file(void)

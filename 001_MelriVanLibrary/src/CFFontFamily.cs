@@ -354,7 +354,7 @@ namespace MelriVanLibrary
             foreach (CFFont font in FF.fonts)
             {
                 font.installed = false;
-                LOGFONThelper.RemoveFromPublicSystemFonts(font.Filename, false);
+                LOGFONThelper.RemoveFromPublicSystemFonts(font.GetConcatFilename(), false);
             }
             LOGFONThelper.NotifyWindows();
             return INSTALLRESULT.SUCCESS;

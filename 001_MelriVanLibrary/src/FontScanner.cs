@@ -98,7 +98,7 @@ namespace MelriVanLibrary
                     {
                         if (cFFont.tempactive)
                         {
-                            LOGFONThelper.RemoveFromPrivateFonts(cFFont.Filename);
+                            LOGFONThelper.RemoveFromPrivateFonts(cFFont.GetConcatFilename());
                         }
                     }
                 }

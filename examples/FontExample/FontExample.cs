@@ -13,10 +13,12 @@ namespace FontExample
         static void Main(string[] args)
         {
             StringCollection folders = new StringCollection();
-            int queued = 0;
+            int queued = 0, events = 0, downloads = 0;
             PackageDownloader.DownloadFontEvent += delegate(int ready, int total)
             {
                 Console.WriteLine("Downloaded " + ready + "/" + total);
+                events++;
+                downloads = total;
             };
             foreach (string arg in args)
             {
@@ -32,7 +34,8 @@ namespace FontExample
             }
             if (queued > 0)
             {
-                while (PackageDownloader.CountReady() < queued)
+                // each download raises the event once when queued (a repeated URL isn't) and once when it ends, failed or not
+                while (events < 2 * downloads)
                 {
                     Thread.Sleep(100);
                 }

@@ -69,15 +69,24 @@ namespace MelriVanLibrary.Tests
         [Fact]
         public void UninstallFromWindows()
         {
-            CFFontFamily family = ScanOne(TestFonts.Urw + "P052-Roman.otf", "p052");
+            string folder = TestFonts.NewFolder();
+            TestFonts.Copy(TestFonts.UrwType1 + "P052-Roman.t1", folder, "p052.pfb");
+            TestFonts.Copy(TestFonts.UrwType1 + "P052-Roman.t1", folder, "p052.pfm");
+            TestFonts.Scan(folder);
+            CFFontFamily family = TestFonts.Family("p052");
             Assert.Equal(CFFontFamily.INSTALLRESULT.SUCCESS, family.InstallFont(true));
+            Assert.Equal("p052.pfm|p052.pfb", RegistryValue("P052 (Type 1)"));
 
             family.installed = false;
-            Assert.Null(RegistryValue("P052 (TrueType)"));
+            Assert.Null(RegistryValue("P052 (Type 1)"));
             Assert.False(family.installed);
             family.PopulateFontInfo(true, true);
             Assert.False(family.installed);
             Assert.DoesNotContain(TestFonts.Family("p052").fonts, f => f.installed);
+
+            // no longer loaded for the session: a new scan finds the pair inactive
+            TestFonts.Scan(folder);
+            Assert.False(TestFonts.Family("p052").active);
         }
 
         [Fact]

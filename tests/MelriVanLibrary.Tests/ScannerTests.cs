@@ -15,6 +15,7 @@ namespace MelriVanLibrary.Tests
             string folder = TestFonts.NewFolder();
             TestFonts.Copy(TestFonts.DejaVu + "DejaVuSans.ttf", Path.Combine(folder, "sub"));
             TestFonts.Copy(TestFonts.DejaVu + "DejaVuSans-Bold.ttf", Path.Combine(folder, "sub"));
+            TestFonts.Copy(TestFonts.DejaVu + "DejaVuSerifCondensed.ttf", Path.Combine(folder, "sub"));
             TestFonts.Copy(TestFonts.UrwType1 + "NimbusSans-Regular.t1", folder, "NimbusSans-Regular.pfb");
             TestFonts.Copy(TestFonts.UrwType1 + "NimbusSans-Regular.t1", folder, "NimbusSans-Regular.pfm");
 
@@ -27,6 +28,7 @@ namespace MelriVanLibrary.Tests
 
             CFFontFamily sans = TestFonts.Family("dejavu sans");
             Assert.Equal(new[] { "DejaVuSans-Bold.ttf", "DejaVuSans.ttf" }, TestFonts.Files(sans));
+            Assert.Equal(new[] { "DejaVuSerifCondensed.ttf" }, TestFonts.Files(TestFonts.Family("dejavu serif")));
             Assert.False(sans.active);
             Assert.All(sans.fonts.Where(f => f.Filename != ""), f => Assert.True(f.tempactive));
 
@@ -36,22 +38,27 @@ namespace MelriVanLibrary.Tests
             CFFontFamily windows = TestFonts.Family("dejavu sans mono");
             Assert.True(windows.active);
             Assert.Contains(windows.fonts, f => f.isWindowsFont && !f.tempactive);
+
+            // the next full scan unloads this scan's fonts, Type 1 pairs included
+            TestFonts.ScanCopies();
+            Assert.Null(TestFonts.Family("nimbus sans"));
+            Assert.Null(TestFonts.Family("dejavu sans"));
         }
 
         [Fact]
         public void RemapFollowsMapLevel()
         {
-            TestFonts.ScanCopies(TestFonts.DejaVu + "DejaVuSans.ttf", TestFonts.DejaVu + "DejaVuSans-ExtraLight.ttf");
-            Assert.Null(TestFonts.Family("dejavu sans light"));
-            Assert.Equal(2, TestFonts.Files(TestFonts.Family("dejavu sans")).Length);
+            TestFonts.ScanCopies(TestFonts.Quicksand + "Quicksand-Regular.ttf", TestFonts.Quicksand + "Quicksand-Light.ttf");
+            Assert.Null(TestFonts.Family("quicksand light"));
+            Assert.Equal(2, TestFonts.Files(TestFonts.Family("quicksand")).Length);
 
             try
             {
                 CFFontFamily.maplevel = 1;
                 TestFonts.Scanner.RemapExistingFonts();
-                Assert.NotNull(TestFonts.Family("dejavu sans light"));
+                Assert.Equal(new[] { "Quicksand-Light.ttf" }, TestFonts.Files(TestFonts.Family("quicksand light")));
                 Assert.True(TestFonts.Family("dejavu sans mono").active);
-                Assert.Equal(2, TestFonts.Files(TestFonts.Family("dejavu sans")).Length);
+                Assert.Equal(new[] { "Quicksand-Regular.ttf" }, TestFonts.Files(TestFonts.Family("quicksand")));
             }
             finally
             {

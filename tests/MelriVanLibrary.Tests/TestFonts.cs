@@ -15,6 +15,7 @@ namespace MelriVanLibrary.Tests
     {
         public static readonly CFFontScanner Scanner = new CFFontScanner();
         public const string DejaVu = "/usr/share/fonts/truetype/dejavu/";
+        public const string Quicksand = "/usr/share/fonts/truetype/quicksand/";
         public const string Urw = "/usr/share/fonts/opentype/urw-base35/";
         public const string UrwType1 = "/usr/share/fonts/type1/urw-base35/";
 
