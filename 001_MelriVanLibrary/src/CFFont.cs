@@ -162,19 +162,20 @@ namespace MelriVanLibrary
             if (ext.Equals(".ttf") || ext.Equals(".otf"))
             {
                 if (font.FontStyles.Count == 0) return font.FontName + " (TrueType)";
-                if (font.FontStyles.Contains(FontStyle.Italic | FontStyle.Bold))
+                if (font.FontStyles.Contains(FontStyle.Italic | FontStyle.Bold) ||
+                    (font.FontStyles.Contains(FontStyle.Italic) && font.FontStyles.Contains(FontStyle.Bold)))
                 {
                     Style = " Bold Italic";
                 }
-                if (font.FontStyles.Contains(FontStyle.Italic))
+                else if (font.FontStyles.Contains(FontStyle.Italic))
                 {
                     Style = " Italic";
                 }
-                if (font.FontStyles.Contains(FontStyle.Bold))
+                else if (font.FontStyles.Contains(FontStyle.Bold))
                 {
                     Style = " Bold";
                 }
-                if (font.FontStyles.Contains(FontStyle.Regular))
+                else if (font.FontStyles.Contains(FontStyle.Regular))
                 {
                     Style = string.Empty;
                 }

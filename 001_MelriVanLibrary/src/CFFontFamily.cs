@@ -59,7 +59,11 @@ namespace MelriVanLibrary
                 if (CanChangeInstallStatus)
                 {
                     _installed = value;
-                    if (installed) InstallFont(true);
+                    if (installed)
+                    {
+                        CFFontFamily.INSTALLRESULT ret = InstallFont(true);
+                        if (ret != INSTALLRESULT.SUCCESS && ret != INSTALLRESULT.ALREADY_INSTALLED) _installed = false;
+                    }
                     else
                     {
                         CFFontFamily.INSTALLRESULT ret = 
@@ -225,13 +229,14 @@ namespace MelriVanLibrary
 
                                 if (!string.IsNullOrEmpty(FontPath))
                                 {
-                                    return INSTALLRESULT.ALREADY_INSTALLED;
+                                    Ret = INSTALLRESULT.ALREADY_INSTALLED;
+                                    continue;
                                 }
 
                             }
                             catch
                             {
-                                return INSTALLRESULT.REGISTRY_WRITE_ERROR;
+                                return INSTALLRESULT.REGISTRY_READ_ERROR;
                             }
 
                             LOGFONThelper.AddToSystemActiveFonts(Font.GetConcatFilename(), true);
@@ -325,6 +330,7 @@ namespace MelriVanLibrary
                 foreach (string s in FontRegistry.Keys)
                 {
                     string[] AFilenames = FontRegistry[s].ToLower().Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
+                    if (AFilenames.Length == 0) continue;
 
                     if (Path.GetFileName(AFilenames[0]).Equals(Path.GetFileName(f.Filename).ToLower()) ||
                         (AFilenames.Length > 1 && Path.GetFileName(AFilenames[1]).Equals(Path.GetFileName(f.Filename).ToLower())))
@@ -409,6 +415,7 @@ namespace MelriVanLibrary
                 catch
                 {
                     Console.WriteLine("Couldn't uninstall " + f.Filename);
+                    ret = CFFontFamily.INSTALLRESULT.GENERAL_ERROR;
                 }
             }
             return ret;
@@ -442,6 +449,7 @@ namespace MelriVanLibrary
                         foreach (string s in FontRegistry.Values)
                         {
                             string[] Filenames = s.ToLower().Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
+                            if (Filenames.Length == 0) continue;
 
                             if (Path.GetFileName(Filenames[0]).Equals(Path.GetFileName(Font.Filename).ToLower()) ||
                                 (Filenames.Length > 1 && Path.GetFileName(Filenames[1]).Equals(Path.GetFileName(Font.Filename).ToLower())))
@@ -519,7 +527,7 @@ namespace MelriVanLibrary
                 if (fam.EndsWith(" regular")) fam = fam.Substring(0, fam.Length - 8);
                 if (fam.EndsWith(" bold")) fam = fam.Substring(0, fam.Length - 5);
                 if (fam.EndsWith(" italic")) fam = fam.Substring(0, fam.Length - 7);
-                if (fam.EndsWith("bolditalic")) fam = fam.Substring(0, fam.Length - 11);
+                if (fam.EndsWith("bolditalic")) fam = fam.Substring(0, fam.Length - 10);
                 if (fam.EndsWith("oblique")) fam = fam.Substring(0, fam.Length - 7);
                 if (fam.EndsWith("book")) fam = fam.Substring(0, fam.Length - 4);
                 if (fam.EndsWith("-roman")) fam = fam.Substring(0, fam.Length - 6);

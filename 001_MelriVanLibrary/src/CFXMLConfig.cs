@@ -8,7 +8,7 @@ namespace MelriVanLibrary
 {
     public class CFXMLConfig
     {
-        static string configFile;
+        string configFile;
 
         public CFXMLConfig()
         {

@@ -63,7 +63,8 @@ namespace MelriVanLibrary
                 {
                     bAddedToExistingFamily = true;
                     CFFont font = new CFFont(lpelfe);
-                    fam.fonts.Add(font);
+                    if (!fam.fonts.Exists(x => x.eLogfont.Equals(lpelfe))) //not found by an earlier enumeration
+                        fam.fonts.Add(font);
                     break;
                 }
             }

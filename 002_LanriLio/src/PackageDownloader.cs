@@ -112,9 +112,10 @@ namespace LanriLio
             }
             for (int attempt = 0; !entry.Done && attempt < 10; attempt++)
             {
+                string tempFile = System.IO.Path.GetTempFileName();
                 try
                 {
-                    string tempFile = System.IO.Path.GetTempFileName();
+                    entry.Error = null;
                     bool extract = true;
                     switch (entry.DLType)
                     {
@@ -168,6 +169,11 @@ namespace LanriLio
                         {
                             foreach (Ionic.Zip.ZipEntry zipEntry in zipFile)
                             {
+                                string entryPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(extractFolder, zipEntry.FileName.Replace('\\', '/')));
+                                if (!entryPath.StartsWith(System.IO.Path.GetFullPath(extractFolder) + System.IO.Path.DirectorySeparatorChar))
+                                {
+                                    continue;
+                                }
                                 zipEntry.Extract(extractFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
                                 if (!string.IsNullOrEmpty(zipEntry.FileName))
                                 {
@@ -198,6 +204,10 @@ namespace LanriLio
                 {
                     entry.Error = "Download error";
                     System.Threading.Thread.Sleep(3000);
+                }
+                finally
+                {
+                    System.IO.File.Delete(tempFile);
                 }
             }
             lock (typeof(PackageDownloader))
@@ -302,8 +312,10 @@ namespace LanriLio
         {
             try
             {
-                WebClient webClient = new WebClient();
-                webClient.DownloadFile(url, file);
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.DownloadFile(url, file);
+                }
                 return true;
             }
             catch

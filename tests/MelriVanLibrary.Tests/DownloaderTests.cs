@@ -75,8 +75,13 @@ namespace MelriVanLibrary.Tests
         [Fact]
         public void InstallQueueHandsFoldersToInstaller()
         {
-            Zip("bookman.zip", TestFonts.Urw + "URWBookman-Light.otf", TestFonts.Urw + "URWBookman-Demi.otf");
             File.Copy("CAFontInstaller.exe", Path.Combine(Site, "setup.exe"), true);
+            // the zip is on the site only after the first try has failed: the retry gets it
+            new Thread(delegate()
+            {
+                Thread.Sleep(1000);
+                Zip("bookman.zip", TestFonts.Urw + "URWBookman-Light.otf", TestFonts.Urw + "URWBookman-Demi.otf");
+            }).Start();
             Download(PackageDownloader.DL_TYPE.ZIP, "Bookman", "http://fonts.example/bookman.zip");
             Download(PackageDownloader.DL_TYPE.EXE, "Setup", "http://fonts.example/setup.exe");
 

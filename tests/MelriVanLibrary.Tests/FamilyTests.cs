@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -64,6 +65,21 @@ namespace MelriVanLibrary.Tests
             Assert.Equal("C059 (TrueType)", CFFont.Family2RegistryName(font));
             family.PopulateFontInfo(true, true);
             Assert.True(family.installed);
+            font.FontStyles.Add(FontStyle.Bold);
+            Assert.Equal("C059 Bold (TrueType)", CFFont.Family2RegistryName(font));
+            font.FontStyles.Add(FontStyle.Italic);
+            Assert.Equal("C059 Bold Italic (TrueType)", CFFont.Family2RegistryName(font));
+
+            // its first file installed already, the family's other files are installed too
+            string folder = ScanOne(TestFonts.Urw + "URWGothic-Demi.otf", "urw gothic").Folder;
+            TestFonts.Family("urw gothic").installed = true;
+            TestFonts.Copy(TestFonts.UrwType1 + "URWGothic-Book.t1", folder, "urwgothic-book.pfb");
+            TestFonts.Copy(TestFonts.UrwType1 + "URWGothic-Book.t1", folder, "urwgothic-book.pfm");
+            TestFonts.Scan(folder);
+            family = TestFonts.Family("urw gothic");
+            family.installed = true;
+            Assert.Equal("urwgothic-book.pfm|urwgothic-book.pfb", RegistryValue("URW Gothic (Type 1)"));
+            Assert.All(family.fonts.Where(f => f.Filename != ""), f => Assert.True(f.installed));
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace MelriVanLibrary.Tests
             CFFontFamily windows = TestFonts.Family("dejavu sans mono");
             Assert.True(windows.active);
             Assert.Contains(windows.fonts, f => f.isWindowsFont && !f.tempactive);
+            Assert.Single(windows.fonts, f => f.Filename == "");
 
             // the next full scan unloads this scan's fonts, Type 1 pairs included
             TestFonts.ScanCopies();
