@@ -231,6 +231,7 @@ namespace LanriLio
             string path = System.IO.Path.GetTempFileName();
             StreamWriter streamWriter = System.IO.File.CreateText(path);
             bool hasFontFolders = false;
+            using (streamWriter)
             lock (typeof(PackageDownloader))
             {
                 for (int i = 0; i < PackageDownloader.Queue.Count; i++)
@@ -254,7 +255,6 @@ namespace LanriLio
                     }
                 }
             }
-            streamWriter.Close();
             try
             {
                 if (hasFontFolders)
