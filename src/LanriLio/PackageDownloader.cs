@@ -1,26 +1,32 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Ionic.Zip;
 
 namespace LanriLio
 {
     public sealed class PackageDownloader
     {
-        private static PackageDownloader.DownloadFontDelegate downloadFontHandlers;
-        private static System.Collections.Generic.List<PackageDownloader.DL_QUEUE_ENTRY> Queue;
+        private static DownloadFontDelegate downloadFontHandlers;
+        private static List<DL_QUEUE_ENTRY> Queue;
 
-        public static event PackageDownloader.DownloadFontDelegate DownloadFontEvent
+        public static event DownloadFontDelegate DownloadFontEvent
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                PackageDownloader.downloadFontHandlers += value;
+                downloadFontHandlers += value;
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                PackageDownloader.downloadFontHandlers -= value;
+                downloadFontHandlers -= value;
             }
         }
 
@@ -32,27 +38,27 @@ namespace LanriLio
         {
             get
             {
-                return PackageDownloader.Nested.instance;
+                return Nested.instance;
             }
         }
 
-        public static void AddToQueue(PackageDownloader.DL_TYPE DLType, string FriendlyName, string url, string browserurl)
+        public static void AddToQueue(DL_TYPE DLType, string FriendlyName, string url, string browserurl)
         {
-            if (PackageDownloader.Queue == null)
+            if (Queue == null)
             {
-                PackageDownloader.Queue = new System.Collections.Generic.List<PackageDownloader.DL_QUEUE_ENTRY>();
+                Queue = new List<DL_QUEUE_ENTRY>();
             }
             lock (typeof(PackageDownloader))
             {
-                for (int i = 0; i < PackageDownloader.Queue.Count; i++)
+                for (int i = 0; i < Queue.Count; i++)
                 {
-                    if (PackageDownloader.Queue[i].DownloadURL.Equals(url))
+                    if (Queue[i].DownloadURL.Equals(url))
                     {
                         return;
                     }
                 }
             }
-            PackageDownloader.DL_QUEUE_ENTRY item = default(PackageDownloader.DL_QUEUE_ENTRY);
+            DL_QUEUE_ENTRY item = new DL_QUEUE_ENTRY();
             item.Done = false;
             item.DownloadURL = url;
             item.PreviousURL = browserurl;
@@ -60,25 +66,25 @@ namespace LanriLio
             item.DLType = DLType;
             lock (typeof(PackageDownloader))
             {
-                PackageDownloader.Queue.Add(item);
+                Queue.Add(item);
             }
             BackgroundWorker backgroundWorker = new BackgroundWorker();
-            backgroundWorker.DoWork += new DoWorkEventHandler(PackageDownloader.BGW_DoWork);
-            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(PackageDownloader.BGW_RunWorkerCompleted);
+            backgroundWorker.DoWork += BGW_DoWork;
+            backgroundWorker.RunWorkerCompleted += BGW_RunWorkerCompleted;
             item.BGW = backgroundWorker;
             backgroundWorker.RunWorkerAsync(item);
             lock (typeof(PackageDownloader))
             {
-                PackageDownloader.downloadFontHandlers.Invoke(PackageDownloader.CountReady(), PackageDownloader.Queue.Count);
+                downloadFontHandlers(CountReady(), Queue.Count);
             }
         }
 
         public static int CountReady()
         {
             int readyCount = 0;
-            for (int i = 0; i < PackageDownloader.Queue.Count; i++)
+            for (int i = 0; i < Queue.Count; i++)
             {
-                if (PackageDownloader.Queue[i].Done)
+                if (Queue[i].Done)
                 {
                     readyCount++;
                 }
@@ -90,7 +96,7 @@ namespace LanriLio
         {
             lock (typeof(PackageDownloader))
             {
-                PackageDownloader.downloadFontHandlers.Invoke(PackageDownloader.CountReady(), PackageDownloader.Queue.Count);
+                downloadFontHandlers(CountReady(), Queue.Count);
             }
         }
 
@@ -98,47 +104,47 @@ namespace LanriLio
         {
             string installRoot = string.Empty;
             string extractFolder = string.Empty;
-            PackageDownloader.DL_QUEUE_ENTRY entry = (PackageDownloader.DL_QUEUE_ENTRY)e.Argument;
+            DL_QUEUE_ENTRY entry = (DL_QUEUE_ENTRY)e.Argument;
             lock (typeof(PackageDownloader))
             {
-                for (int i = 0; i < PackageDownloader.Queue.Count; i++)
+                for (int i = 0; i < Queue.Count; i++)
                 {
-                    if (PackageDownloader.Queue[i].DownloadURL.Equals(entry.DownloadURL))
+                    if (Queue[i].DownloadURL.Equals(entry.DownloadURL))
                     {
-                        entry = PackageDownloader.Queue[i];
+                        entry = Queue[i];
                         break;
                     }
                 }
             }
             for (int attempt = 0; !entry.Done && attempt < 10; attempt++)
             {
-                string tempFile = System.IO.Path.GetTempFileName();
+                string tempFile = Path.GetTempFileName();
                 try
                 {
                     entry.Error = null;
                     bool extract = true;
                     switch (entry.DLType)
                     {
-                        case PackageDownloader.DL_TYPE.EXE:
+                        case DL_TYPE.EXE:
                             using (WebClient exeClient = new WebClient())
                             {
                                 exeClient.DownloadFile(entry.DownloadURL, tempFile);
-                                string exePath = System.IO.Path.GetDirectoryName(tempFile) + "\\" + entry.FriendlyName + ".exe";
-                                System.IO.File.Delete(exePath);
-                                System.IO.File.Move(tempFile, exePath);
+                                string exePath = Path.GetDirectoryName(tempFile) + "\\" + entry.FriendlyName + ".exe";
+                                File.Delete(exePath);
+                                File.Move(tempFile, exePath);
                                 entry.LocationOnDisk = exePath;
                                 entry.Done = true;
                                 extract = false;
                             }
                             break;
-                        case PackageDownloader.DL_TYPE.ZIP:
+                        case DL_TYPE.ZIP:
                             using (WebClient zipClient = new WebClient())
                             {
                                 zipClient.DownloadFile(entry.DownloadURL, tempFile);
                             }
                             break;
-                        case PackageDownloader.DL_TYPE.SESSIONZIP:
-                            using (PackageDownloader.CookieAwareWebClient cookieAwareWebClient = new PackageDownloader.CookieAwareWebClient())
+                        case DL_TYPE.SESSIONZIP:
+                            using (CookieAwareWebClient cookieAwareWebClient = new CookieAwareWebClient())
                             {
                                 cookieAwareWebClient.DownloadString(entry.PreviousURL);
                                 cookieAwareWebClient.DownloadFile(entry.DownloadURL, tempFile);
@@ -152,29 +158,29 @@ namespace LanriLio
                     }
                     if (extract)
                     {
-                        installRoot = System.IO.Path.GetTempPath() + "MelriVanInstaller";
-                        System.IO.Directory.CreateDirectory(installRoot);
+                        installRoot = Path.GetTempPath() + "MelriVanInstaller";
+                        Directory.CreateDirectory(installRoot);
                         if (!string.IsNullOrEmpty(entry.FriendlyName))
                         {
-                            extractFolder = System.IO.Path.Combine(installRoot, entry.FriendlyName);
+                            extractFolder = Path.Combine(installRoot, entry.FriendlyName);
                         }
                         else
                         {
-                            extractFolder = System.IO.Path.Combine(installRoot, System.IO.Path.GetRandomFileName());
+                            extractFolder = Path.Combine(installRoot, Path.GetRandomFileName());
                         }
                         entry.LocationOnDisk = extractFolder;
-                        System.IO.Directory.CreateDirectory(extractFolder);
+                        Directory.CreateDirectory(extractFolder);
                         string fontName = string.Empty;
-                        using (Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(tempFile))
+                        using (ZipFile zipFile = ZipFile.Read(tempFile))
                         {
-                            foreach (Ionic.Zip.ZipEntry zipEntry in zipFile)
+                            foreach (ZipEntry zipEntry in zipFile)
                             {
-                                string entryPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(extractFolder, zipEntry.FileName.Replace('\\', '/')));
-                                if (!entryPath.StartsWith(System.IO.Path.GetFullPath(extractFolder) + System.IO.Path.DirectorySeparatorChar))
+                                string entryPath = Path.GetFullPath(Path.Combine(extractFolder, zipEntry.FileName.Replace('\\', '/')));
+                                if (!entryPath.StartsWith(Path.GetFullPath(extractFolder) + Path.DirectorySeparatorChar))
                                 {
                                     continue;
                                 }
-                                zipEntry.Extract(extractFolder, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                zipEntry.Extract(extractFolder, ExtractExistingFileAction.OverwriteSilently);
                                 if (!string.IsNullOrEmpty(zipEntry.FileName))
                                 {
                                     if (zipEntry.FileName.ToLower().EndsWith(".ttf") || zipEntry.FileName.ToLower().EndsWith(".otf") || zipEntry.FileName.ToLower().EndsWith(".fon") || zipEntry.FileName.ToLower().EndsWith(".pfb") || zipEntry.FileName.ToLower().EndsWith(".fnt") || zipEntry.FileName.ToLower().EndsWith(".tt") || zipEntry.FileName.ToLower().EndsWith(".tt_"))
@@ -188,8 +194,8 @@ namespace LanriLio
                         {
                             try
                             {
-                                string renamedFolder = System.IO.Path.Combine(installRoot, fontName);
-                                System.IO.Directory.Move(extractFolder, renamedFolder);
+                                string renamedFolder = Path.Combine(installRoot, fontName);
+                                Directory.Move(extractFolder, renamedFolder);
                                 entry.FriendlyName = fontName;
                                 entry.LocationOnDisk = renamedFolder;
                             }
@@ -203,54 +209,53 @@ namespace LanriLio
                 catch
                 {
                     entry.Error = "Download error";
-                    System.Threading.Thread.Sleep(3000);
+                    Thread.Sleep(3000);
                 }
                 finally
                 {
-                    System.IO.File.Delete(tempFile);
+                    File.Delete(tempFile);
                 }
             }
             lock (typeof(PackageDownloader))
             {
-                for (int j = 0; j < PackageDownloader.Queue.Count; j++)
+                for (int j = 0; j < Queue.Count; j++)
                 {
-                    if (PackageDownloader.Queue[j].DownloadURL.Equals(entry.DownloadURL))
+                    if (Queue[j].DownloadURL.Equals(entry.DownloadURL))
                     {
-                        PackageDownloader.Queue[j] = entry;
+                        Queue[j] = entry;
                         break;
                     }
                 }
             }
         }
 
-        public static PackageDownloader.INSTALLRESULT InstallQueue()
+        public static INSTALLRESULT InstallQueue()
         {
-            PackageDownloader.INSTALLRESULT result = default(PackageDownloader.INSTALLRESULT);
-            result.FoldersToScan = new System.Collections.Specialized.StringCollection();
+            INSTALLRESULT result = new INSTALLRESULT();
+            result.FoldersToScan = new StringCollection();
             result.DoFullScan = false;
-            string path = System.IO.Path.GetTempFileName();
-            StreamWriter streamWriter = System.IO.File.CreateText(path);
+            string path = Path.GetTempFileName();
+            StreamWriter streamWriter = File.CreateText(path);
             bool hasFontFolders = false;
             using (streamWriter)
             lock (typeof(PackageDownloader))
             {
-                for (int i = 0; i < PackageDownloader.Queue.Count; i++)
+                for (int i = 0; i < Queue.Count; i++)
                 {
-                    if (PackageDownloader.Queue[i].Done && string.IsNullOrEmpty(PackageDownloader.Queue[i].Error))
+                    if (Queue[i].Done && string.IsNullOrEmpty(Queue[i].Error))
                     {
-                        PackageDownloader.DL_TYPE dlType = PackageDownloader.Queue[i].DLType;
-                        if (dlType == PackageDownloader.DL_TYPE.EXE)
+                        if (Queue[i].DLType == DL_TYPE.EXE)
                         {
-                            System.Diagnostics.Process process = System.Diagnostics.Process.Start(PackageDownloader.Queue[i].LocationOnDisk);
+                            Process process = Process.Start(Queue[i].LocationOnDisk);
                             process.WaitForExit();
                             result.DoFullScan = true;
-                            PackageDownloader.Queue.RemoveAt(i);
+                            Queue.RemoveAt(i);
                             i--;
                         }
                         else
                         {
                             hasFontFolders = true;
-                            streamWriter.WriteLine("\"" + PackageDownloader.Queue[i].LocationOnDisk + "\"");
+                            streamWriter.WriteLine("\"" + Queue[i].LocationOnDisk + "\"");
                         }
                     }
                 }
@@ -259,36 +264,32 @@ namespace LanriLio
             {
                 if (hasFontFolders)
                 {
-                    System.Console.WriteLine(path);
-                    System.Diagnostics.Process installerProcess = System.Diagnostics.Process.Start("CAFontInstaller.exe", "/path=\"" + path + "\"");
+                    Console.WriteLine(path);
+                    Process installerProcess = Process.Start("CAFontInstaller.exe", "/path=\"" + path + "\"");
                     while (!installerProcess.HasExited)
                     {
-                        System.Threading.Thread.Sleep(100);
+                        Thread.Sleep(100);
                     }
                     lock (typeof(PackageDownloader))
                     {
-                        for (int j = 0; j < PackageDownloader.Queue.Count; j++)
+                        for (int j = 0; j < Queue.Count; j++)
                         {
-                            if (PackageDownloader.Queue[j].Done && string.IsNullOrEmpty(PackageDownloader.Queue[j].Error))
+                            if (Queue[j].Done && string.IsNullOrEmpty(Queue[j].Error))
                             {
-                                result.FoldersToScan.Add(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\LanriLio\\Fonts\\" + PackageDownloader.Queue[j].FriendlyName);
+                                result.FoldersToScan.Add(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\LanriLio\\Fonts\\" + Queue[j].FriendlyName);
                             }
-                            if (PackageDownloader.Queue[j].Done)
+                            if (Queue[j].Done)
                             {
-                                PackageDownloader.Queue.RemoveAt(j);
+                                Queue.RemoveAt(j);
                                 j--;
                             }
                         }
                     }
                     lock (typeof(PackageDownloader))
                     {
-                        PackageDownloader.downloadFontHandlers.Invoke(PackageDownloader.CountReady(), PackageDownloader.Queue.Count);
+                        downloadFontHandlers(CountReady(), Queue.Count);
                     }
                 }
-            }
-            catch (Win32Exception ex)
-            {
-                int errorCode = ex.ErrorCode;
             }
             catch
             {
@@ -298,10 +299,10 @@ namespace LanriLio
 
         public static bool GetCAFontPackage(string filename)
         {
-            string localPath = System.IO.Path.GetTempPath() + "\\" + filename;
-            if (PackageDownloader.download("http://www.lanrilio.example/" + filename, localPath))
+            string localPath = Path.GetTempPath() + "\\" + filename;
+            if (download("http://www.lanrilio.example/" + filename, localPath))
             {
-                System.Diagnostics.Process process = System.Diagnostics.Process.Start(localPath);
+                Process process = Process.Start(localPath);
                 process.WaitForExit();
                 return true;
             }
@@ -324,7 +325,7 @@ namespace LanriLio
             }
         }
 
-        public static class SomeStatics
+        public static class SessionCookies
         {
             private static CookieContainer _cookieContainer;
 
@@ -332,11 +333,11 @@ namespace LanriLio
             {
                 get
                 {
-                    if (PackageDownloader.SomeStatics._cookieContainer == null)
+                    if (_cookieContainer == null)
                     {
-                        PackageDownloader.SomeStatics._cookieContainer = new CookieContainer();
+                        _cookieContainer = new CookieContainer();
                     }
-                    return PackageDownloader.SomeStatics._cookieContainer;
+                    return _cookieContainer;
                 }
             }
         }
@@ -346,10 +347,11 @@ namespace LanriLio
             protected override WebRequest GetWebRequest(Uri address)
             {
                 WebRequest webRequest = base.GetWebRequest(address);
-                if (webRequest is HttpWebRequest)
+                HttpWebRequest httpRequest = webRequest as HttpWebRequest;
+                if (httpRequest != null)
                 {
-                    (webRequest as HttpWebRequest).CookieContainer = PackageDownloader.SomeStatics.CookieContainer;
-                    (webRequest as HttpWebRequest).KeepAlive = false;
+                    httpRequest.CookieContainer = SessionCookies.CookieContainer;
+                    httpRequest.KeepAlive = false;
                 }
                 return webRequest;
             }
@@ -379,7 +381,7 @@ namespace LanriLio
 
             public string LocationOnDisk;
 
-            public PackageDownloader.DL_TYPE DLType;
+            public DL_TYPE DLType;
 
             public BackgroundWorker BGW;
         }
@@ -396,7 +398,7 @@ namespace LanriLio
 
         public struct INSTALLRESULT
         {
-            public System.Collections.Specialized.StringCollection FoldersToScan;
+            public StringCollection FoldersToScan;
 
             public bool DoFullScan;
         }
