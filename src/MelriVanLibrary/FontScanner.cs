@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -9,6 +8,7 @@ using System.Drawing;
 using System.Threading;
 using System.Collections.Specialized;
 using System.Windows.Forms;
+using System.Drawing.Imaging;
 
 namespace MelriVanLibrary
 {
@@ -23,7 +23,7 @@ namespace MelriVanLibrary
         public static SortableSearchableList<CFFontFamily> AllFontFamilies = null;
         bool scan_active = true;
 
-        private static AddFontFamilyDelegate f = null;
+        private static AddFontFamilyDelegate addFontHandlers = null;
         public enum SCANTYPE{WindowsEnumeration, FileScan, WindowsEnumerationRoundTwo, FileMapping, PopulatingFontInfo}
         public delegate void AddFontFamilyDelegate(SCANTYPE stype, int count);
 
@@ -31,12 +31,12 @@ namespace MelriVanLibrary
         {
             add
             {
-                f += value;
+                addFontHandlers += value;
             }
 
             remove
             {
-                f -= value;
+                addFontHandlers -= value;
             }
         }
 
@@ -78,7 +78,7 @@ namespace MelriVanLibrary
                 }
                 AllFontFamilies.Add(ffam);
 
-                f(this.scan_active ? SCANTYPE.WindowsEnumeration : SCANTYPE.WindowsEnumerationRoundTwo, AllFontFamilies.Count);
+                addFontHandlers(this.scan_active ? SCANTYPE.WindowsEnumeration : SCANTYPE.WindowsEnumerationRoundTwo, AllFontFamilies.Count);
             }
 
 
@@ -87,7 +87,7 @@ namespace MelriVanLibrary
 
         void FileScannerBGW_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            f(SCANTYPE.FileScan, (int)e.UserState);
+            addFontHandlers(SCANTYPE.FileScan, (int)e.UserState);
         }
         public void Scan(AddFontFamilyDelegate callback, StringCollection scanfolders, bool FullScan)
         {
@@ -111,7 +111,7 @@ namespace MelriVanLibrary
             this.FileFonts = new List<CFFont>();
             
             this.scan_active = true;
-            f += callback;
+            addFontHandlers += callback;
 
             this.FileScannerBGW.RunWorkerAsync();
 
@@ -121,15 +121,15 @@ namespace MelriVanLibrary
             while (FileScannerBGW.IsBusy)
             {
                 Application.DoEvents();
-                System.Threading.Thread.Sleep(100); //wait for operation to complete
-                if (f != null)
+                Thread.Sleep(100); //wait for operation to complete
+                if (addFontHandlers != null)
                 {
-                    f(SCANTYPE.FileScan, AllFontFamilies.Count);
+                    addFontHandlers(SCANTYPE.FileScan, AllFontFamilies.Count);
                 }
             }
 
-            if (f != null)
-                f(SCANTYPE.FileMapping, AllFontFamilies.Count);
+            if (addFontHandlers != null)
+                addFontHandlers(SCANTYPE.FileMapping, AllFontFamilies.Count);
 
             MapRemoveFilesToFamilies();
             foreach (CFFont font in FileFonts)
@@ -144,21 +144,21 @@ namespace MelriVanLibrary
 
             LOGFONThelper.StartLogfontScanning(LogfontDelegate);
 
-            if (f != null)
-                f(SCANTYPE.FileMapping, AllFontFamilies.Count);
+            if (addFontHandlers != null)
+                addFontHandlers(SCANTYPE.FileMapping, AllFontFamilies.Count);
             MapRemoveFilesToFamilies();
 
-            if (f != null)
-                f(SCANTYPE.PopulatingFontInfo, AllFontFamilies.Count);
+            if (addFontHandlers != null)
+                addFontHandlers(SCANTYPE.PopulatingFontInfo, AllFontFamilies.Count);
 
-            bool createImages = true;
+            bool refreshRegistry = true;
             foreach (CFFontFamily fam in AllFontFamilies)
             {
-                fam.PopulateFontInfo(createImages, false);
-                createImages = false;
+                fam.PopulateFontInfo(refreshRegistry, false);
+                refreshRegistry = false;
             }
 
-            f -= callback;
+            addFontHandlers -= callback;
         }
 
         void MapRemoveFilesToFamilies()
@@ -253,11 +253,11 @@ namespace MelriVanLibrary
                 }
             }
 
-            bool createImages = true;
+            bool refreshRegistry = true;
             for (int i = 0; i < newFamilyList.Count; i++)
             {
-                newFamilyList[i].PopulateFontInfo(createImages, true);
-                createImages = false;
+                newFamilyList[i].PopulateFontInfo(refreshRegistry, true);
+                refreshRegistry = false;
             }
             AllFontFamilies = newFamilyList;
         }
@@ -312,7 +312,7 @@ namespace MelriVanLibrary
                 List<string> pfbFiles = new List<string>(Directory.GetFiles(folder, "*.pfb"));
                 List<string> pfmFiles = new List<string>(Directory.GetFiles(folder, "*.pfm"));
 
-                if (System.IO.Directory.Exists(folder + @"\pfm"))
+                if (Directory.Exists(folder + @"\pfm"))
                 {
                     pfmFiles.AddRange(Directory.GetFiles(folder + @"\pfm", "*.pfm"));
                 }
@@ -366,22 +366,20 @@ namespace MelriVanLibrary
     {
         public static void SaveJPG100(this Bitmap bmp, string filename)
         {
-            System.Drawing.Imaging.EncoderParameters encoderParameters;
-            encoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
-            encoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-            bmp.Save(filename, GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg), encoderParameters);
+            EncoderParameters encoderParameters = new EncoderParameters(1);
+            encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
+            bmp.Save(filename, GetEncoder(ImageFormat.Jpeg), encoderParameters);
         }
         public static void SaveJPG100(this Bitmap bmp, Stream stream)
         {
-            System.Drawing.Imaging.EncoderParameters encoderParameters;
-            encoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
-            encoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-            bmp.Save(stream, GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg), encoderParameters);
+            EncoderParameters encoderParameters = new EncoderParameters(1);
+            encoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
+            bmp.Save(stream, GetEncoder(ImageFormat.Jpeg), encoderParameters);
         }
-        public static System.Drawing.Imaging.ImageCodecInfo GetEncoder(System.Drawing.Imaging.ImageFormat format)
+        public static ImageCodecInfo GetEncoder(ImageFormat format)
         {
-            System.Drawing.Imaging.ImageCodecInfo[] codecs = System.Drawing.Imaging.ImageCodecInfo.GetImageDecoders();
-            foreach (System.Drawing.Imaging.ImageCodecInfo codec in codecs)
+            ImageCodecInfo[] codecs = ImageCodecInfo.GetImageDecoders();
+            foreach (ImageCodecInfo codec in codecs)
             {
                 if (codec.FormatID == format.Guid)
                 {
