@@ -9,12 +9,12 @@ namespace MelriVanLibrary
 
 		private static string[,] ADOBEARRAY;
 		
-		public static string FindNameByPrefix(string extension)
+		public static string FindNameByPrefix(string filename)
 		{
 			int intRowTot1 = ADOBEARRAY.Length / 2;
 			for (int intRowCount1 = 0; intRowCount1 < intRowTot1; intRowCount1++)
 			{
-				if (extension.StartsWith(ADOBEARRAY[intRowCount1, ARRAYROWCHARNAME]))
+				if (filename.StartsWith(ADOBEARRAY[intRowCount1, ARRAYROWCHARNAME]))
 				{
 					char[] arrSeparators = new char[] { ',' };
 					string[] arrComposition = ADOBEARRAY[intRowCount1, ARRAYROWCOMPOSITION].Split(arrSeparators, StringSplitOptions.RemoveEmptyEntries);

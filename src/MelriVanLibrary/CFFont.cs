@@ -102,18 +102,18 @@ namespace MelriVanLibrary
             if (Filename.Equals(string.Empty)) return;
             FontName = string.Empty;
             
-            bool ok = true;
+            bool isTrueType = true;
 
             if (Filename.ToLower().EndsWith(".pfm"))
             {
                 FontName = AdobeFontNames.FindNameByPrefix(Path.GetFileNameWithoutExtension(Filename));
-                ok = false;
+                isTrueType = false;
             }
 
             if (FontName.Equals(string.Empty))
             {
                 FontName = LOGFONThelper.GetFontFamilyName((string.IsNullOrEmpty(SecondaryFilename)) ? 
-                    Filename : SecondaryFilename, ok);
+                    Filename : SecondaryFilename, isTrueType);
             }
             
             if (FontName.Equals(string.Empty)) this.valid = false;

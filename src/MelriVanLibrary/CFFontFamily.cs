@@ -181,30 +181,29 @@ namespace MelriVanLibrary
         public INSTALLRESULT InstallFont(bool ShownAdminWarning)
         {
             INSTALLRESULT Ret = INSTALLRESULT.SUCCESS;
-            string LocalFilename = string.Empty;
+            string WindowsFontsFolder = string.Empty;
 
             if (new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
             {
                 try
                 {
-                    LocalFilename = Environment.GetEnvironmentVariable("windir") + @"\Fonts\";
+                    WindowsFontsFolder = Environment.GetEnvironmentVariable("windir") + @"\Fonts\";
                     foreach (CFFont Font in fonts)
                     {
                         if (!string.IsNullOrEmpty(Font.Filename))
                         {
-                            LocalFilename = Environment.GetEnvironmentVariable("windir") + @"\Fonts\";
-                            if (!File.Exists(LocalFilename + Path.GetFileName(Font.Filename)))
+                            if (!File.Exists(WindowsFontsFolder + Path.GetFileName(Font.Filename)))
                             {
-                                File.Copy(Font.Filename, LocalFilename + Path.GetFileName(Font.Filename));
+                                File.Copy(Font.Filename, WindowsFontsFolder + Path.GetFileName(Font.Filename));
                             }
                             
                             if (!string.IsNullOrEmpty(Font.SecondaryFilename) &&
-                                !File.Exists(LocalFilename + Path.GetFileName(Font.SecondaryFilename)))
+                                !File.Exists(WindowsFontsFolder + Path.GetFileName(Font.SecondaryFilename)))
                             {
-                                File.Copy(Font.SecondaryFilename, LocalFilename + Path.GetFileName(Font.SecondaryFilename));
+                                File.Copy(Font.SecondaryFilename, WindowsFontsFolder + Path.GetFileName(Font.SecondaryFilename));
                             }
 
-                            if (!File.Exists(LocalFilename + Path.GetFileName(Font.Filename)))
+                            if (!File.Exists(WindowsFontsFolder + Path.GetFileName(Font.Filename)))
                             {
                                 return INSTALLRESULT.FILE_COPY_ERROR;
                             }
@@ -374,9 +373,7 @@ namespace MelriVanLibrary
                 return INSTALLRESULT.UNAUTHORIZED_ACCESS_ERROR;
             }
 
-            INSTALLRESULT ret = UnregisterFont(ref FF);
-
-            return ret;
+            return UnregisterFont(ref FF);
         }
 
         static public INSTALLRESULT DeleteFont(CFFontFamily FF)

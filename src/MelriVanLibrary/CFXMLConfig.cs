@@ -56,7 +56,7 @@ namespace MelriVanLibrary
             return retConfig;
         }
 
-        public void Add(string NodeName, string newActiveFont)
+        public void Add(string NodeName, string font)
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -75,19 +75,19 @@ namespace MelriVanLibrary
             XmlNodeList xnList = doc.GetElementsByTagName(NodeName);
             for (int i = 0; i < xnList.Count; i++)
             {
-                if (xnList[i].InnerText.ToLower().Equals(newActiveFont.ToLower()))
+                if (xnList[i].InnerText.ToLower().Equals(font.ToLower()))
                 {
                     return;
                 }
             }
 
             XmlElement newNode = doc.CreateElement(NodeName);
-            newNode.InnerText = newActiveFont;
+            newNode.InnerText = font;
             doc.DocumentElement.AppendChild(newNode);
             doc.Save(configFile);
         }
 
-        public void Remove(string NodeName, string newActiveFont)
+        public void Remove(string NodeName, string font)
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -103,7 +103,7 @@ namespace MelriVanLibrary
             XmlNodeList xnList = doc.GetElementsByTagName(NodeName);
             for (int i = 0; i < xnList.Count; i++)
             {
-                if (xnList[i].InnerText.ToLower().Equals(newActiveFont.ToLower()))
+                if (xnList[i].InnerText.ToLower().Equals(font.ToLower()))
                 {
                     doc.DocumentElement.RemoveChild(xnList[i]);
                     break;

@@ -89,12 +89,12 @@ namespace MelriVanLibrary
             }
         }
 
-        //the name of the font in the file; ok is false for a Type 1 font, which GDI+ can't open
-        public static string GetFontFamilyName(string file, bool ok)
+        //the name of the font in the file; isTrueType is false for a Type 1 font, which GDI+ can't open
+        public static string GetFontFamilyName(string file, bool isTrueType)
         {
             try
             {
-                if (!ok)
+                if (!isTrueType)
                 {
                     Match m = Regex.Match(File.ReadAllText(file), @"/FamilyName\s*\(([^)]*)\)");
                     return m.Success ? m.Groups[1].Value : string.Empty;
